@@ -1,0 +1,41 @@
+using System;
+
+public static class ConfigUtils
+{
+	static Predicate<char> NOT_DIGIT = (char c) => { return !Char.IsDigit(c); };
+	
+	public static int NaturalSortCompare(String aStr, String bStr)
+	{
+		int aa, bb;
+		char ax, bx;
+		int comp = 0;
+		// Stops at the first difference or when either string runs out; the tail is settled below.
+		for (aa = 0, bb = 0; comp == 0 && aa < aStr.Length && bb < bStr.Length; )
+		{
+			if (Char.IsDigit(aStr[aa]) && Char.IsDigit(bStr[bb])) {
+				// Finds where the digit run ends, counting to the string's end if the run reaches
+				// it.
+				int aStart = Array.FindIndex(aStr.ToCharArray(), aa, NOT_DIGIT);
+				if (aStart == -1) aStart = aStr.Length;
+				int bStart = Array.FindIndex(bStr.ToCharArray(), bb, NOT_DIGIT);
+				if (bStart == -1) bStart = bStr.Length;
+				// Runs compare by numeric value, so "a9" sorts before "a10"; Int64.Parse throws on
+				// runs above 19 digits.
+				comp = Math.Sign(Int64.Parse(aStr.Substring(aa, aStart - aa)) - Int64.Parse(bStr.Substring(bb, bStart - bb)));
+				aa = aStart;
+				bb = bStart;
+			}
+			else {
+				// Other characters compare case-insensitively by their lowercase char code.
+				comp = (ax = Char.ToLower(aStr[aa++])) - (bx = Char.ToLower(bStr[bb++]));
+			}
+		}
+		if (comp == 0)
+		{
+			// When one string is a prefix of the other, the longer one sorts after.
+			if (aa < aStr.Length) comp = 1;
+			if (bb < bStr.Length) comp = -1;
+		}
+		return comp;
+	}
+}
