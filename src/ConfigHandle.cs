@@ -234,8 +234,8 @@ public class ConfigHandle<TO> : ConfigHandleBase where TO : RakshaDatabase
 			// An empty cache file is treated as absent and leaves the checksum null.
 			if(bytes != null && bytes.Length > 0)
 			{
+				data = ProtoInput.FromBytes<TO>(bytes, root);
 				checksum = ChecksumCalculator.Calc(bytes);
-				return ProtoInput.FromBytes<TO>(bytes, root);
 			}
 		} catch ( Exception ex) {
 			Logger.WarnCh (RakshaConsts.LOG_CH, ex);

@@ -1,4 +1,5 @@
 using System;
+using System.Numerics;
 
 public static class ConfigUtils
 {
@@ -19,9 +20,8 @@ public static class ConfigUtils
 				if (aStart == -1) aStart = aStr.Length;
 				int bStart = Array.FindIndex(bStr.ToCharArray(), bb, NOT_DIGIT);
 				if (bStart == -1) bStart = bStr.Length;
-				// Runs compare by numeric value, so "a9" sorts before "a10"; Int64.Parse throws on
-				// runs above 19 digits.
-				comp = Math.Sign(Int64.Parse(aStr.Substring(aa, aStart - aa)) - Int64.Parse(bStr.Substring(bb, bStart - bb)));
+				// Runs compare by numeric value, whatever their length, so "a9" sorts before "a10".
+				comp = (BigInteger.Parse(aStr.Substring(aa, aStart - aa)) - BigInteger.Parse(bStr.Substring(bb, bStart - bb))).Sign;
 				aa = aStart;
 				bb = bStart;
 			}
