@@ -49,9 +49,8 @@ public class ConfigHandleTests : IDisposable
 		return stream.ToArray();
 	}
 
-	byte[] Bake(string version)
+	byte[] Bake(byte[] bytes)
 	{
-		var bytes = version == null ? Corrupt : Bytes(version);
 		File.WriteAllBytes(_handle.GetBakedFilePath(), bytes);
 		return bytes;
 	}
@@ -77,7 +76,7 @@ public class ConfigHandleTests : IDisposable
 	[Fact]
 	public void LoadsBakedThenCachedWithTheirChecksums()
 	{
-		var baked = Bake("b1");
+		var baked = Bake(Bytes("b1"));
 		int checkBake = 0;
 		_handle.CheckBake += () => checkBake++;
 		Application.isEditor = true;
@@ -133,7 +132,7 @@ public class ConfigHandleTests : IDisposable
 	public void DataBytesPrefersCacheThenBaked()
 	{
 		Assert.Null(_handle.DataBytes());
-		var baked = Bake("b1");
+		var baked = Bake(Bytes("b1"));
 		Assert.Equal(baked, _handle.DataBytes());
 		var cached = Cache(Bytes("c1"));
 		Assert.Equal(cached, _handle.DataBytes());
@@ -142,7 +141,7 @@ public class ConfigHandleTests : IDisposable
 	[Fact]
 	public void DeletedOrExpiredCacheFallsBackToBaked()
 	{
-		Bake("b1");
+		Bake(Bytes("b1"));
 		Cache(Bytes("c1"));
 		Assert.Equal("c1", _handle.Version);
 		_handle.DeleteCached();
@@ -157,7 +156,7 @@ public class ConfigHandleTests : IDisposable
 	[Fact]
 	public void CorruptBakedGivesEmptyDataAndDeleteBakedRemovesIt()
 	{
-		Bake(null);
+		Bake(Corrupt);
 		var error = new StringWriter();
 		Console.SetError(error);
 		Assert.Null(_handle.Version);
