@@ -11,8 +11,11 @@ public class ChecksumCalculator
 	/// <returns>MD5 checksum as a string.</returns>
 	public static string Calc(byte[] dataBytes)
 	{
-		var md5 = MD5.Create();
-		var hash = md5.ComputeHash(dataBytes);
+		byte[] hash;
+		using (var md5 = MD5.Create())
+		{
+			hash = md5.ComputeHash(dataBytes);
+		}
 		var checksumStr = BitConverter.ToString(hash);
 		// Hex pairs are joined and lowercased, so an MD5 always yields 32 lowercase hex
 		// characters.
