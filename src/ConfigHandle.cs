@@ -299,7 +299,7 @@ public class ConfigHandle<TO> : ConfigHandleBase where TO : RakshaDatabase
 			var baked = BakedConfig; // note BakedConfig has a lazy-loading property
 			if(baked != null)
 			{
-				to = (TO)baked;
+				to = baked;
 				didLoad = true;
 				logStr += " -baked";
 			}
