@@ -8,7 +8,6 @@ public static class ConfigUtils
 	public static int NaturalSortCompare(String aStr, String bStr)
 	{
 		int aa, bb;
-		char ax, bx;
 		int comp = 0;
 		// Stops at the first difference or when either string runs out; the tail is settled below.
 		for (aa = 0, bb = 0; comp == 0 && aa < aStr.Length && bb < bStr.Length; )
@@ -27,7 +26,7 @@ public static class ConfigUtils
 			}
 			else {
 				// Other characters compare case-insensitively by their lowercase char code.
-				comp = (ax = Char.ToLower(aStr[aa++])) - (bx = Char.ToLower(bStr[bb++]));
+				comp = Char.ToLower(aStr[aa++]) - Char.ToLower(bStr[bb++]);
 			}
 		}
 		if (comp == 0)
