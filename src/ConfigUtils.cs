@@ -15,14 +15,14 @@ public static class ConfigUtils
 			if (Char.IsDigit(aStr[aa]) && Char.IsDigit(bStr[bb])) {
 				// Finds where the digit run ends, counting to the string's end if the run reaches
 				// it.
-				int aStart = Array.FindIndex(aStr.ToCharArray(), aa, NOT_DIGIT);
-				if (aStart == -1) aStart = aStr.Length;
-				int bStart = Array.FindIndex(bStr.ToCharArray(), bb, NOT_DIGIT);
-				if (bStart == -1) bStart = bStr.Length;
+				int aEnd = Array.FindIndex(aStr.ToCharArray(), aa, NOT_DIGIT);
+				if (aEnd == -1) aEnd = aStr.Length;
+				int bEnd = Array.FindIndex(bStr.ToCharArray(), bb, NOT_DIGIT);
+				if (bEnd == -1) bEnd = bStr.Length;
 				// Runs compare by numeric value, whatever their length, so "a9" sorts before "a10".
-				comp = (BigInteger.Parse(aStr.Substring(aa, aStart - aa)) - BigInteger.Parse(bStr.Substring(bb, bStart - bb))).Sign;
-				aa = aStart;
-				bb = bStart;
+				comp = (BigInteger.Parse(aStr.Substring(aa, aEnd - aa)) - BigInteger.Parse(bStr.Substring(bb, bEnd - bb))).Sign;
+				aa = aEnd;
+				bb = bEnd;
 			}
 			else {
 				// Other characters compare case-insensitively by their lowercase char code.
